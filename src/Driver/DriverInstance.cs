@@ -34,7 +34,7 @@ namespace TordaVan.Driver
         private List<HIDDeviceInfo> hidDeviceList = new List<HIDDeviceInfo>();
 
         /// <summary>The HID SDK; started by HIDSDKInit.</summary>
-        private readonly HIDSDK hidSDK = new HIDSDK();
+        internal readonly HIDSDK hidSDK = new HIDSDK();
 
         /// <summary>The render endpoint licensed for head tracking and its head-tracking HID endpoint.</summary>
         public (Guid audEndptUID, IntPtr hidObj) headtrackingDevice;
