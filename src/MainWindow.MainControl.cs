@@ -20,7 +20,7 @@ namespace TordaVan
         /// </summary>
         public void OpenSubWindow(UserControl userControl)
         {
-            subWindow = new SubWindow(userControl, isCloseable: true);
+            subWindow = new SubWindow(userControl, isRegisterCallback: true);
 
             double dw = (Application.Current.MainWindow.Width - subWindow.Width) / 2;   // subWindow is Dialog here. Use MainWindow's Width instead.
             double dh = (Application.Current.MainWindow.Height - subWindow.Height) / 2;

@@ -94,6 +94,83 @@ namespace TordaVan.ControlGraphicEffect
             this.BeginAnimation(HScrollViewerBehavior.HorizontalOffsetProperty, anim);
         }
     }
+
+    /// <summary>
+    /// The vertical twin of HScrollViewerAnimation: the wheel scrolls the vertical offset with an
+    /// eased animation.
+    /// </summary>
+    public class ScrollViewerAnimation : ScrollViewer
+    {
+        private double _lastLocation;
+        private System.Windows.Threading.DispatcherTimer _scrollTemplateTimer;
+
+        public ScrollViewerAnimation()
+        {
+            VerticalScrollBarVisibility = ScrollBarVisibility.Visible;
+            HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
+
+            _scrollTemplateTimer = new System.Windows.Threading.DispatcherTimer();
+            _scrollTemplateTimer.Interval = TimeSpan.FromMilliseconds(100);
+            _scrollTemplateTimer.Tick += OnScrollTemplateLoaded;
+            _scrollTemplateTimer.Start();
+        }
+
+        private void OnScrollTemplateLoaded(object sender, EventArgs e)
+        {
+            var bar = (ScrollBar)Template.FindName("PART_VerticalScrollBar", this);
+            if (bar != null)
+            {
+                bar.MouseMove += vertScrollBarMouseMove;
+                _scrollTemplateTimer.Stop();
+                _scrollTemplateTimer = null;
+            }
+        }
+
+        private void vertScrollBarMouseMove(object sender, MouseEventArgs e)
+        {
+            _lastLocation = VerticalOffset;
+        }
+
+        public new void ScrollToHome()
+        {
+            this.BeginAnimation(ScrollViewerBehavior.VerticalOffsetProperty, null);
+            _lastLocation = 0;
+            base.ScrollToHome();
+        }
+
+        protected override void OnMouseWheel(MouseWheelEventArgs e)
+        {
+            double scrollAmount = e.Delta;
+            double newLocation = _lastLocation - scrollAmount * 1;
+
+            ScrollToVerticalOffset(_lastLocation);
+
+            if (newLocation < 0)
+                newLocation = 0;
+            if (newLocation > ScrollableHeight)
+                newLocation = ScrollableHeight;
+
+            AnimateScroll(newLocation);
+
+            _lastLocation = newLocation;
+            e.Handled = true;
+        }
+
+        private void AnimateScroll(double toValue)
+        {
+            this.BeginAnimation(ScrollViewerBehavior.VerticalOffsetProperty, null);
+
+            var anim = new DoubleAnimation
+            {
+                EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut },
+                From = VerticalOffset,
+                To = toValue,
+                Duration = TimeSpan.FromMilliseconds(400)
+            };
+
+            this.BeginAnimation(ScrollViewerBehavior.VerticalOffsetProperty, anim);
+        }
+    }
     public static class HScrollViewerBehavior
     {
         /// <summary>

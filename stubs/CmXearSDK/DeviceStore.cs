@@ -1,5 +1,5 @@
 // Stand-in for the vendor's driver-side device data (not the real SDK): the audio and HID
-// endpoints of the stand-in SDKs, loaded from XearDevices.json beside this assembly, or from the
+// endpoints of the stand-in SDKs, loaded from XearDevices.json beside the program, or from the
 // file the environment variable XEARSDK_DEVICES names.
 using System;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ namespace Cmedia
             string path = Environment.GetEnvironmentVariable("XEARSDK_DEVICES");
             if (string.IsNullOrEmpty(path))
             {
-                path = Path.Combine(Path.GetDirectoryName(typeof(DeviceFile).Assembly.Location), "XearDevices.json");
+                path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XearDevices.json");
             }
             return File.Exists(path) ? JsonConvert.DeserializeObject<DeviceFile>(File.ReadAllText(path)) : new DeviceFile();
         }

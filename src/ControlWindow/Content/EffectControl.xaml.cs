@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Zalrerel.XearSDK;
+using static Cmedia.XearSDK;
 using TordaVan.EffectControls;
 using TordaVan.EffectControls.RecordingEffect;
 using TordaVan.Driver;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Zalrerel.XearSDK;
+using static Cmedia.XearSDK;
 using TordaVan.Driver;
 using TordaVan.Driver.DeviceInfo;
 using TordaVan.UserControls;

@@ -1,8 +1,7 @@
 using System;
-using static Cmedia.XearSDK.XearInterface;
+using static Cmedia.XearSDK;
 using TordaVan.Helpers;
 using TordaVan.Driver.Settings;
-using Cmedia.XearSDK;
 using Newtonsoft.Json.Linq;
 using System.Windows;
 using System.Runtime.Remoting.Messaging;

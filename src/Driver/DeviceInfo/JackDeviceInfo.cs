@@ -1,4 +1,4 @@
-using Cmedia.XearSDK;
+using static Cmedia.XearSDK;
 using System;
 using System.Collections.Generic;
 

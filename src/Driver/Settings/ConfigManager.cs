@@ -215,6 +215,20 @@ namespace TordaVan.Driver.Settings
             return configHelper.Load<Dictionary<string, string>>(GetTempConfigPath(eqProfileFileName));
         }
 
+        /// <summary>
+        /// Save LED settings into json file and save into cache folder.
+        /// </summary>
+        /// <param name="config"></param>
+        public void SaveLEDConfig(JsonLEDConfig config)
+        {
+            configHelper.Save(GetTempConfigPath(ledFileName), config);
+        }
+
+        public JsonLEDConfig LoadLEDConfig()
+        {
+            return configHelper.Load<JsonLEDConfig>(GetTempConfigPath(ledFileName));
+        }
+
         private Dictionary<string, string> LoadLangDisplay()
         {
             return configHelper.Load<Dictionary<string, string>>(GetLangDisplayNamePath());

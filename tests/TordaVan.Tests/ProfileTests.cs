@@ -1,0 +1,76 @@
+using System.IO;
+using TordaVan.Driver;
+using TordaVan.Driver.Profiles;
+using Xunit;
+using static Cmedia.XearSDK;
+
+namespace TordaVan.Tests
+{
+    public class ProfileTests
+    {
+        private readonly DriverInstance driver;
+
+        public ProfileTests()
+        {
+            driver = TestEnvironment.Start();
+        }
+
+        [Fact]
+        public void SwitchingBackToAProfileWritesItsStoredValues()
+        {
+            driver.AddNewProfile("Switch A");
+            SetProperty(TestEnvironment.Render, "SS_LF_ANGLE", 30, out _);
+            driver.AddNewProfile("Switch B");
+
+            driver.ProfileChanged("Switch A");
+
+            Assert.Equal("Switch A", driver.CurrentProfileName);
+            Assert.Equal(-45, TestEnvironment.Get(TestEnvironment.Render, "SS_LF_ANGLE"));
+        }
+
+        [Fact]
+        public void ChangedDeviceValueIsTakenIntoCurrentProfile()
+        {
+            driver.AddNewProfile("Check");
+            Assert.False(driver.CheckProfileChanged(TestEnvironment.Capture, "AI_NR_Enable"));
+
+            SetProperty(TestEnvironment.Capture, "AI_NR_Enable", 1, out _);
+
+            Assert.True(driver.CheckProfileChanged(TestEnvironment.Capture, "AI_NR_Enable"));
+            Assert.False(driver.CheckProfileChanged(TestEnvironment.Capture, "AI_NR_Enable"));
+        }
+
+        [Fact]
+        public void DeleteRefusesDefaultAndUnknownAndRebindsAutoSwitch()
+        {
+            Assert.False(driver.DeleteProfile("Default"));
+            Assert.False(driver.DeleteProfile("No such profile"));
+            driver.AddNewProfile("Delete me");
+            driver.AddNewAutoSwitchConfig(new AutoSwitchTemplate { widgetName = "Bound", appPath = @"C:\bound.exe", bindingProfileName = "Delete me" });
+
+            Assert.True(driver.DeleteProfile("Delete me"));
+            driver.BindProfileToDefault("Delete me");
+
+            Assert.Equal("Default", driver.CurrentProfileName);
+            Assert.DoesNotContain(driver.configManager.LoadProfile(), x => x.profileName == "Delete me");
+            Assert.Equal("Default", driver.configManager.LoadAutoSwitch().Find(x => x.widgetName == "Bound").bindingProfileName);
+        }
+
+        [Fact]
+        public void AutoSwitchEntryIsSavedAndDeletedWithItsIcon()
+        {
+            var entry = new AutoSwitchTemplate { widgetName = "Player", appPath = @"C:\player.exe", bindingProfileName = "Default", icon = "player.png" };
+            driver.AddNewAutoSwitchConfig(entry);
+            driver.SaveAutoSwitchConfig();
+            Assert.Contains(driver.configManager.LoadAutoSwitch(), x => x.appPath == @"C:\player.exe" && x.icon == "player.png");
+
+            string icon = driver.LoadAutoSwitchIcon(entry.icon);
+            Directory.CreateDirectory(Path.GetDirectoryName(icon));
+            File.WriteAllBytes(icon, new byte[] { 1 });
+            driver.DeleteAutoSwitchConfig(entry);
+
+            Assert.False(File.Exists(icon));
+            Assert.DoesNotContain(driver.configManager.LoadAutoSwitch(), x => x.appPath == @"C:\player.exe");
+        }
+    }
+}
