@@ -49,11 +49,6 @@ namespace TordaVan.Helpers
                     {
                         end++;
                     }
-                    // Insert after the section's last non-blank line, before any blank separator.
-                    while (end > sectionIndex + 1 && lines[end - 1].Trim().Length == 0)
-                    {
-                        end--;
-                    }
                     lines.Insert(end, key + "=" + value);
                 }
             }
