@@ -51,32 +51,25 @@ namespace TordaVan.Driver
             return hidDeviceList.FirstOrDefault(x => x.hidEndpointObj == hidObj)?.supportedHIDEffect;
         }
 
+        /// <summary>The effect property behind each HID function id; AINS is the AI noise reduction of either data flow.</summary>
+        private static readonly (string property, byte functionId)[] hidFunctions =
+        {
+            ("Enable_CONLAB_HPSPK_LFX", (byte)Cmid_Func.CONLAB_FUNC_SURROUND),
+            ("AI_NR_Enable", (byte)Cmid_Func.CONLAB_FUNC_AINS),
+            ("AI_Playback_NR_Enable", (byte)Cmid_Func.CONLAB_FUNC_AINS),
+            ("HeadTracking_Enable", (byte)CMID_HIDFunctionType.CONLAB_FUNC_HEAD_TRACKING),
+            ("Enable_SS_LFX", (byte)CMID_HIDFunctionType.CONLAB_FUNC_SPEAKER_SHIFTER),
+        };
+
         /// <summary>Tells the device the state of the effect behind the property; other properties have no HID function.</summary>
         public void SetHIDStatus(IntPtr hidObj, string property, byte value)
         {
-            byte functionId;
-            switch (property)
+            foreach (var function in hidFunctions.Where(x => x.property == property))
             {
-                case "Enable_CONLAB_HPSPK_LFX":
-                    functionId = (byte)Cmid_Func.CONLAB_FUNC_SURROUND;
-                    break;
-                case "AI_NR_Enable":
-                case "AI_Playback_NR_Enable":
-                    functionId = (byte)Cmid_Func.CONLAB_FUNC_AINS;
-                    break;
-                case "HeadTracking_Enable":
-                    functionId = (byte)CMID_HIDFunctionType.CONLAB_FUNC_HEAD_TRACKING;
-                    break;
-                case "Enable_SS_LFX":
-                    functionId = (byte)CMID_HIDFunctionType.CONLAB_FUNC_SPEAKER_SHIFTER;
-                    break;
-                default:
-                    return;
-            }
-
-            if (!hidSDK.WriteOutputReport(hidObj, new byte[] { reportID_XearHID, functionId, value }))
-            {
-                LogHelper.Warning($"hidObj {hidObj}: writing {property} = {value} failed");
+                if (!hidSDK.WriteOutputReport(hidObj, new byte[] { reportID_XearHID, function.functionId, value }))
+                {
+                    LogHelper.Warning($"hidObj {hidObj}: writing {property} = {value} failed");
+                }
             }
         }
 
@@ -97,25 +90,10 @@ namespace TordaVan.Driver
         {
             foreach (var dev in deviceList.Where(x => x.CMediaHIDObj == hidObj))
             {
-                string property;
-                switch (functionId)
+                foreach (var function in hidFunctions.Where(x => x.functionId == functionId))
                 {
-                    case (byte)Cmid_Func.CONLAB_FUNC_SURROUND:
-                        property = "Enable_CONLAB_HPSPK_LFX";
-                        break;
-                    case (byte)Cmid_Func.CONLAB_FUNC_AINS:
-                        property = dev.dataFlow == CmDataFlow.CDF_Capture ? "AI_NR_Enable" : "AI_Playback_NR_Enable";
-                        break;
-                    case (byte)CMID_HIDFunctionType.CONLAB_FUNC_HEAD_TRACKING:
-                        property = "HeadTracking_Enable";
-                        break;
-                    case (byte)CMID_HIDFunctionType.CONLAB_FUNC_SPEAKER_SHIFTER:
-                        property = "Enable_SS_LFX";
-                        break;
-                    default:
-                        return;
+                    ToggleProperty(dev.audEndptUID, function.property);
                 }
-                ToggleProperty(dev.audEndptUID, property);
             }
         }
 
