@@ -76,8 +76,23 @@ namespace TordaVan.Driver
             return template;
         }
 
+        /// <summary>
+        /// The profile being left takes the current values of each listed device it holds no
+        /// template for, so that going back to it restores them.
+        /// </summary>
+        private void CompleteCurrentProfile()
+        {
+            ProfileConfig current = ProfileCollection.Find(x => x.profileName == CurrentProfileName);
+            foreach (JackDeviceInfo device in deviceList.Where(d => !current.templates.Exists(x => x.instanceID == d.instanceID)))
+            {
+                current.templates.Add(CreateTemplate(device));
+            }
+            configManager.SaveProfile(ProfileCollection);
+        }
+
         public void AddNewProfile(string name)
         {
+            CompleteCurrentProfile();
             var profile = new ProfileConfig { profileName = name };
             foreach (JackDeviceInfo device in deviceList)
             {
@@ -91,6 +106,7 @@ namespace TordaVan.Driver
         public void ProfileChanged(string name)
         {
             LogHelper.Info($"Profile: {name}");
+            CompleteCurrentProfile();
             CurrentProfileName = name;
 
             ProfileConfig profile = ProfileCollection.Find(x => x.profileName == name);
@@ -148,12 +164,12 @@ namespace TordaVan.Driver
             {
                 return false;
             }
-            ProfileCollection.Remove(profile);
-            configManager.SaveProfile(ProfileCollection);
             if (CurrentProfileName == name)
             {
-                CurrentProfileName = defaultProfileName;
+                ProfileChanged(defaultProfileName);
             }
+            ProfileCollection.Remove(profile);
+            configManager.SaveProfile(ProfileCollection);
             return true;
         }
 

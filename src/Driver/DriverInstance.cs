@@ -87,8 +87,11 @@ namespace TordaVan.Driver
             LoadAutoSwitches();
         }
 
-        /// <summary>The application's licence id, given to the SDK by ActivateGUIDLicense.</summary>
-        private static readonly Guid applicationLicenseGuid = new Guid("1d115b4e-6955-4e14-8ce4-f7ce0b09f3fe");
+        /// <summary>
+        /// The application's licence id, given to the SDK by ActivateGUIDLicense. The program's own id
+        /// is not known, so none is made up: Guid.Empty is passed, and a refusal is logged.
+        /// </summary>
+        private static readonly Guid applicationLicenseGuid = Guid.Empty;
 
         /// <summary>
         /// The effect categories in the order EffectControl.RebuildEffectPanel tests them, per data

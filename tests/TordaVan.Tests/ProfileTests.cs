@@ -18,6 +18,10 @@ namespace TordaVan.Tests
         [Fact]
         public void SwitchingBackToAProfileWritesItsStoredValues()
         {
+            // A fresh start: Default is current and holds no templates yet.
+            driver.CurrentProfileName = "Default";
+            driver.ProfileCollection.Find(x => x.profileName == "Default").templates.Clear();
+            int before = TestEnvironment.Get(TestEnvironment.Render, "SS_LF_ANGLE");
             driver.AddNewProfile("Switch A");
             SetProperty(TestEnvironment.Render, "SS_LF_ANGLE", 30, out _);
             driver.AddNewProfile("Switch B");
@@ -26,6 +30,11 @@ namespace TordaVan.Tests
 
             Assert.Equal("Switch A", driver.CurrentProfileName);
             Assert.Equal(-45, TestEnvironment.Get(TestEnvironment.Render, "SS_LF_ANGLE"));
+
+            driver.ProfileChanged("Switch B");
+            driver.ProfileChanged("Default");
+
+            Assert.Equal(before, TestEnvironment.Get(TestEnvironment.Render, "SS_LF_ANGLE"));
         }
 
         [Fact]
@@ -45,13 +54,17 @@ namespace TordaVan.Tests
         {
             Assert.False(driver.DeleteProfile("Default"));
             Assert.False(driver.DeleteProfile("No such profile"));
+            driver.ProfileChanged("Default");
+            int before = TestEnvironment.Get(TestEnvironment.Render, "SS_LF_ANGLE");
             driver.AddNewProfile("Delete me");
+            SetProperty(TestEnvironment.Render, "SS_LF_ANGLE", 60, out _);
             driver.AddNewAutoSwitchConfig(new AutoSwitchTemplate { widgetName = "Bound", appPath = @"C:\bound.exe", bindingProfileName = "Delete me" });
 
             Assert.True(driver.DeleteProfile("Delete me"));
             driver.BindProfileToDefault("Delete me");
 
             Assert.Equal("Default", driver.CurrentProfileName);
+            Assert.Equal(before, TestEnvironment.Get(TestEnvironment.Render, "SS_LF_ANGLE"));
             Assert.DoesNotContain(driver.configManager.LoadProfile(), x => x.profileName == "Delete me");
             Assert.Equal("Default", driver.configManager.LoadAutoSwitch().Find(x => x.widgetName == "Bound").bindingProfileName);
         }
