@@ -20,6 +20,8 @@ namespace TordaVan.Driver
         public int lastHIDTime;
         /// <summary>Byte 2 of the tracker's last command response.</summary>
         public byte lastCommandResponse;
+        /// <summary>Tick (Environment.TickCount) of the tracker's last command response.</summary>
+        public int lastResponseTime;
         /// <summary>Tick (Environment.TickCount) of the tracker's last status (battery) report.</summary>
         public int lastStatusTime;
 
@@ -132,6 +134,7 @@ namespace TordaVan.Driver
         public void UpdateDeviceStatus(byte response)
         {
             lastCommandResponse = response;
+            lastResponseTime = Environment.TickCount;
         }
 
         public void UpdateDeviceStatus()

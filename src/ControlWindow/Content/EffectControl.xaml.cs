@@ -208,8 +208,8 @@ namespace TordaVan.ControlWindow.Content
         }
 
         /// <summary>
-        /// A null propName refreshes every control; otherwise only the first control whose
-        /// propertyNames contains it is refreshed, and the loop stops there.
+        /// A null propName refreshes every control; otherwise every control whose propertyNames
+        /// contains it is refreshed.
         /// </summary>
         public void RefreshEffectPanel(string propName = null)
         {
@@ -243,7 +243,6 @@ namespace TordaVan.ControlWindow.Content
                             {                                
                                 Console.WriteLine("Found UserControl, Refresh it.");
                                 usrCtrlElement.RefreshAllControls();
-                                break;
                             }
                         }
                     }

@@ -49,7 +49,7 @@ namespace TordaVan.ControlWindow.Content.HeadTracking
         {
             DriverInstance driver = DriverInstance.getInstance();
             Label_State.Content = Environment.TickCount - driver.lastHIDTime < 1000 ? "Tracking" : "Idle";
-            Label_Response.Content = driver.lastStatusTime == 0 ? "Last response: -" : String.Format("Last response: 0x{0:X2}", driver.lastCommandResponse);
+            Label_Response.Content = driver.lastResponseTime == 0 ? "Last response: -" : String.Format("Last response: 0x{0:X2}", driver.lastCommandResponse);
         }
 
         private void CheckBox_Enable_Click(object sender, RoutedEventArgs e)
