@@ -23,7 +23,7 @@ namespace TordaVan.Tests
         {
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(TestEnvironment.RvcSubKey, true))
             {
-                foreach (string name in new[] { "RvcWorkFolder", "PitchEstAll", "TargetVoiceIndex" })
+                foreach (string name in new[] { "RvcWorkFolder", "PitchEstAll", "PitchEstResult", "TargetVoiceIndex", "SpeakerGender", "Pitch" })
                 {
                     key?.DeleteValue(name, false);
                 }
@@ -107,6 +107,38 @@ namespace TordaVan.Tests
 
             Assert.Equal(8.0, magicVoice.GetDefaultPitchValue(1, 1));
             Assert.Equal(-8.0, magicVoice.GetDefaultPitchValue(0, 0));
+        }
+
+        [Fact]
+        public void EstimationWithoutResultSetsTheGenderDefaultPitchOfTheTarget()
+        {
+            CreateWorkFolder(4, 4);
+            ToolsHelper.SetRegistryDataInt(TestEnvironment.RvcSubKey, "PitchEstAll", "t0,35,t1,-20,t2,0,t3,12");
+            var handler = new MagicVoice2Handler(TestEnvironment.Capture);
+            handler.SetTarget(MagicVoice2Target.WomanAi);
+            handler.SetSpeakerGender(1);
+
+            handler.ClearPitchEstimationResult();
+            handler.StartPitchEstimation();
+            handler.StopPitchEstimation();
+            handler.SetPitchValue(handler.GetDefaultPitchValue((int)handler.GetTarget() & 0x7F, handler.GetSpeakerGender()));
+            handler.SetDebugModePropertyDefaultSetting();
+
+            Assert.Equal(8.0, handler.GetPitch());
+            Assert.Equal(0, TestEnvironment.Get(TestEnvironment.Capture, "AI_MagicVoice_DebugMode"));
+        }
+
+        [Fact]
+        public void AiNrRecordingModeSetIsReadBackAndEchoCancellationTurnsNoiseReductionOff()
+        {
+            var handler = new MagicVoice2Handler(TestEnvironment.Capture);
+
+            handler.SetAiNrRecordingMode(1);
+            Assert.Equal(1, handler.GetAiNrRecordingMode());
+
+            handler.SetAiNrRecordingMode(2);
+            Assert.Equal(2, handler.GetAiNrRecordingMode());
+            Assert.Equal(0, TestEnvironment.Get(TestEnvironment.Capture, "AI_NR_Enable"));
         }
 
         [Theory]
