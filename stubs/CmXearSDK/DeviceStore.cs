@@ -1,9 +1,11 @@
 // Stand-in for the vendor's driver-side device data (not the real SDK): the audio and HID
 // endpoints of the stand-in SDKs, loaded from XearDevices.json beside the program, or from the
-// file the environment variable XEARSDK_DEVICES names.
+// file the environment variable XEARSDK_DEVICES names. The file an SDK loaded is watched while the
+// program runs, and each change is handed to the SDKs.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Newtonsoft.Json;
 using static Cmedia.XearSDK;
 
@@ -14,14 +16,62 @@ namespace Cmedia
         public List<AudioEndpoint> Endpoints { get; set; } = new List<AudioEndpoint>();
         public List<HIDEndpoint> HIDEndpoints { get; set; } = new List<HIDEndpoint>();
 
-        internal static DeviceFile Load()
+        /// <summary>Raised on a worker thread with the file's new content when the watched file changes.</summary>
+        internal static event Action<DeviceFile> Changed;
+
+        static readonly object watchSync = new object();
+        static string watchedPath;
+        static DateTime watchedWriteTime;
+        static Timer watchTimer;
+
+        /// <summary>Reads the device file; with watch, its later changes are raised as Changed.</summary>
+        internal static DeviceFile Load(bool watch = false)
         {
             string path = Environment.GetEnvironmentVariable("XEARSDK_DEVICES");
             if (string.IsNullOrEmpty(path))
             {
                 path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XearDevices.json");
             }
+            if (watch)
+            {
+                lock (watchSync)
+                {
+                    watchedPath = path;
+                    watchedWriteTime = File.GetLastWriteTimeUtc(path);
+                    watchTimer = watchTimer ?? new Timer(_ => Poll(), null, 1000, 1000);
+                }
+            }
+            return Read(path);
+        }
+
+        static DeviceFile Read(string path)
+        {
             return File.Exists(path) ? JsonConvert.DeserializeObject<DeviceFile>(File.ReadAllText(path)) : new DeviceFile();
+        }
+
+        /// <summary>
+        /// Once a second: when the watched file's write time has changed, reads it and raises
+        /// Changed. A file caught half written is read again on the next tick.
+        /// </summary>
+        static void Poll()
+        {
+            DeviceFile file;
+            lock (watchSync)
+            {
+                DateTime writeTime = File.GetLastWriteTimeUtc(watchedPath);
+                if (writeTime == watchedWriteTime) return;
+                try
+                {
+                    file = Read(watchedPath);
+                }
+                catch (Exception e) when (e is IOException || e is JsonException)
+                {
+                    return;
+                }
+                if (file == null) return;
+                watchedWriteTime = writeTime;
+            }
+            Changed?.Invoke(file);
         }
     }
 

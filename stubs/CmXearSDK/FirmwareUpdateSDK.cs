@@ -1,7 +1,7 @@
 // Stand-in for the vendor's firmware-update SDK (not the real SDK): the called members only. The
 // device is the audio endpoint of the device data with the given USB VID/PID; its firmware
-// version is that endpoint's USB revision number, and an update writes the file's bytes to it in
-// chunks, reporting progress.
+// version is that endpoint's USB revision number. An update reads the firmware file in chunks,
+// reporting progress; nothing is written and the version stays.
 using System;
 using System.IO;
 using System.Linq;
@@ -33,8 +33,8 @@ namespace Zalrerel.FirmwareUpdateSDK
         }
 
         /// <summary>
-        /// Writes the firmware file to the device; progress (0..100) is reported on the calling
-        /// thread after each chunk.
+        /// Reads the firmware file in chunks; progress (0..100) is reported on the calling thread
+        /// after each chunk.
         /// </summary>
         public bool Update(string filePath, Action<int> progress, out string error)
         {

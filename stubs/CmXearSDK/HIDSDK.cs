@@ -1,12 +1,14 @@
 // Stand-in for the vendor's HID SDK (not the real SDK): the called members only. The HID
 // endpoints come from the device data; each report written to an endpoint is kept as that
 // endpoint's state under its first two bytes, and a battery request (0x55 0x65) is answered
-// through the endpoint's registered data callback with the device's battery bytes.
+// through the endpoint's registered data callback with the device's battery bytes. A change of the
+// device file brings in its HID endpoints.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Newtonsoft.Json;
 
 namespace Cmedia
 {
@@ -58,13 +60,32 @@ namespace Cmedia
         {
             lock (sync)
             {
-                hidEndpoints = DeviceFile.Load().HIDEndpoints;
+                hidEndpoints = DeviceFile.Load(watch: true).HIDEndpoints;
             }
+            DeviceFile.Changed -= OnDeviceFileChanged;
+            DeviceFile.Changed += OnDeviceFileChanged;
             return true;
+        }
+
+        /// <summary>
+        /// Takes the changed device file's HID endpoints; one whose info is unchanged stays, with its
+        /// reports and data callback. The program joins new ones on the rebuild that the audio
+        /// SDK's device-state event starts.
+        /// </summary>
+        void OnDeviceFileChanged(DeviceFile file)
+        {
+            lock (sync)
+            {
+                if (hidEndpoints == null) return;
+                var kept = hidEndpoints;
+                hidEndpoints = file.HIDEndpoints.Select(loaded => kept.FirstOrDefault(x =>
+                    JsonConvert.SerializeObject(x.Info) == JsonConvert.SerializeObject(loaded.Info)) ?? loaded).ToList();
+            }
         }
 
         public void Uninitialize()
         {
+            DeviceFile.Changed -= OnDeviceFileChanged;
             lock (sync)
             {
                 hidEndpoints = null;

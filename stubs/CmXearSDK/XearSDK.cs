@@ -1,6 +1,7 @@
 // Stand-in for the vendor's Xear audio SDK (not the real SDK): the called members only. Device
 // state lives in memory, loaded from the device data at Initialize; what is set is what is read
-// back, and every change raises the event callback on a worker thread, as the driver does.
+// back, and every change raises the event callback on a worker thread, as the driver does. A change
+// of the device file plugs or unplugs endpoints and changes their sessions and peaks.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -87,13 +88,16 @@ namespace Cmedia
         {
             lock (sync)
             {
-                endpoints = DeviceFile.Load().Endpoints;
+                endpoints = DeviceFile.Load(watch: true).Endpoints;
             }
+            DeviceFile.Changed -= OnDeviceFileChanged;
+            DeviceFile.Changed += OnDeviceFileChanged;
             return Done(CmErr.CER_Success, out err);
         }
 
         public static bool Deinitialize(out CmErr err)
         {
+            DeviceFile.Changed -= OnDeviceFileChanged;
             lock (sync)
             {
                 endpoints = null;
@@ -101,6 +105,46 @@ namespace Cmedia
                 foregroundTimer = null;
             }
             return Done(CmErr.CER_Success, out err);
+        }
+
+        /// <summary>
+        /// Takes in a change of the device file, matching endpoints by AudEndptUID: an endpoint that
+        /// appears is added (CCT_DeviceState, CDS_Active) and one that is gone removed (CCT_DeviceState,
+        /// CDS_NotPresent); changed sessions are taken (CCT_AudioSession) and the peaks follow the
+        /// file. What the program has set on a kept endpoint stays.
+        /// </summary>
+        static void OnDeviceFileChanged(DeviceFile file)
+        {
+            var events = new List<(CmCallbackType, Guid, CmDataType, Array)>();
+            lock (sync)
+            {
+                if (endpoints == null) return;
+                foreach (var gone in endpoints.Where(x => !file.Endpoints.Exists(y => y.Info.AudEndptUID == x.Info.AudEndptUID)).ToList())
+                {
+                    endpoints.Remove(gone);
+                    events.Add((CmCallbackType.CCT_DeviceState, gone.Info.AudEndptUID, CmDataType.CDT_Int, new[] { (int)CmDeviceState.CDS_NotPresent }));
+                }
+                foreach (var loaded in file.Endpoints)
+                {
+                    var ep = endpoints.FirstOrDefault(x => x.Info.AudEndptUID == loaded.Info.AudEndptUID);
+                    if (ep == null)
+                    {
+                        endpoints.Add(loaded);
+                        events.Add((CmCallbackType.CCT_DeviceState, loaded.Info.AudEndptUID, CmDataType.CDT_Int, new[] { (int)CmDeviceState.CDS_Active }));
+                        continue;
+                    }
+                    ep.Peaks = loaded.Peaks;
+                    if (!ep.Sessions.SequenceEqual(loaded.Sessions))
+                    {
+                        ep.Sessions = loaded.Sessions;
+                        events.Add((CmCallbackType.CCT_AudioSession, ep.Info.AudEndptUID, CmDataType.CDT_None, null));
+                    }
+                }
+            }
+            foreach (var (cbType, audEndptUID, datType, payload) in events)
+            {
+                Raise(cbType, audEndptUID, datType, payload);
+            }
         }
 
         /// <summary>
@@ -334,6 +378,11 @@ namespace Cmedia
                         var ptrs = strings.Select(s => Marshal.StringToHGlobalUni(s)).ToArray();
                         allocated.AddRange(ptrs);
                         Marshal.Copy(ptrs, 0, data, length);
+                    }
+                    else if (payload is int[] ints)
+                    {
+                        data = Marshal.AllocHGlobal(sizeof(int) * length);
+                        Marshal.Copy(ints, 0, data, length);
                     }
                     else if (payload is ProcessInfo[] infos)
                     {
