@@ -83,11 +83,12 @@ namespace TordaVan.Driver
         private void CompleteCurrentProfile()
         {
             ProfileConfig current = ProfileCollection.Find(x => x.profileName == CurrentProfileName);
-            foreach (JackDeviceInfo device in deviceList.Where(d => !current.templates.Exists(x => x.instanceID == d.instanceID)))
+            List<JackDeviceInfo> missing = deviceList.FindAll(d => !current.templates.Exists(x => x.instanceID == d.instanceID));
+            if (missing.Count > 0)
             {
-                current.templates.Add(CreateTemplate(device));
+                current.templates.AddRange(missing.Select(CreateTemplate));
+                configManager.SaveProfile(ProfileCollection);
             }
-            configManager.SaveProfile(ProfileCollection);
         }
 
         public void AddNewProfile(string name)
