@@ -30,10 +30,10 @@ namespace TordaVan
         /// </summary>
         void RebuildEndpointConsoleList()
         {
-            epConsoleList.Clear();
-
             lock (consoleListLock)
             {
+                epConsoleList.Clear();
+
                 ///
                 /// Rebuild epConsoleList by all device.
                 ///

@@ -229,22 +229,28 @@ namespace TordaVan
         /// </summary>
         private void DeviceChangedDebouncer()
         {
-            if (deviceChangedDebouncer == null)
+            lock (deviceChangedDebouncerLock)
             {
-                deviceChangedDebouncer = new System.Timers.Timer(500);
-                deviceChangedDebouncer.Elapsed += (s, e) => RefreshDevice();
-                deviceChangedDebouncer.AutoReset = false;
-            }
+                if (deviceChangedDebouncer == null)
+                {
+                    deviceChangedDebouncer = new System.Timers.Timer(500);
+                    deviceChangedDebouncer.Elapsed += (s, e) => RefreshDevice();
+                    deviceChangedDebouncer.AutoReset = false;
+                }
 
-            deviceChangedDebouncer.Stop();
-            deviceChangedDebouncer.Start();
+                deviceChangedDebouncer.Stop();
+                deviceChangedDebouncer.Start();
+            }
         }
 
         private void RefreshDevice()
         {
-            deviceChangedDebouncer?.Stop();
-            // Nulling the timer makes the next event create a fresh one.
-            deviceChangedDebouncer = null;
+            lock (deviceChangedDebouncerLock)
+            {
+                deviceChangedDebouncer?.Stop();
+                // Nulling the timer makes the next event create a fresh one.
+                deviceChangedDebouncer = null;
+            }
 
             AudioEndpointRemovalArrivalCallback();
         }

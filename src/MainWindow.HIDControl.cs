@@ -83,10 +83,10 @@ namespace TordaVan
 
 
 
-                // Any 5-byte report, whatever its report ID, is also read as a button state from
-                // bit 0 of byte 2. Only a change to Pressed from Released or None triggers, so
-                // repeated Pressed reports fire once.
-                if (dataSize == 5)
+                // Any other 5-byte report is also read as a button state from bit 0 of byte 2;
+                // head-tracking and Xear HID reports are not. Only a change to Pressed from
+                // Released or None triggers, so repeated Pressed reports fire once.
+                if (dataSize == 5 && managedArray[0] != htReportID && managedArray[0] != reportID_XearHID)
                 {
                     byte rawData = managedArray[2];
                     ButtonState buttonState;

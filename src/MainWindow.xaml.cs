@@ -135,6 +135,8 @@ namespace TordaVan
         /// wait.
         /// </summary>
         System.Timers.Timer deviceChangedDebouncer;
+        /// <summary>Device events arrive on pool threads; this keeps them to one timer.</summary>
+        readonly object deviceChangedDebouncerLock = new object();
         System.Timers.Timer defaultDeviceDebouncer;
 
         System.Timers.Timer profileChangedDebouncer;
@@ -153,7 +155,8 @@ namespace TordaVan
 
         public MainWindow()
         {
-            // If either SDK fails to initialise, a message box is shown and Close is called.
+            // If either SDK fails to initialise, a message box is shown, Close is called and the
+            // constructor stops there; the application does not show a closed window.
             InitializeComponent();
 
             // The title comes from the entry assembly's AssemblyTitleAttribute and stays null if
@@ -167,12 +170,14 @@ namespace TordaVan
             {
                 MessageBox.Show("SDK Initial fail!", "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
                 Close();
+                return;
             }
 
             if(!DriverInstance.getInstance().HIDSDKInit())
             {
                 MessageBox.Show("HIDSDK Initial fail!", "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
                 Close();
+                return;
             }
 
             // EnsureHandle creates the Win32 handle before the window is shown. hWnd is therefore

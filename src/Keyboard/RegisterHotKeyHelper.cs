@@ -53,20 +53,19 @@ namespace TordaVan.Keyboard
             HwndSource source = HwndSource.FromHwnd(hWnd);
             if (source != null)
             {
-                // Each call adds another hook, so calling RegisterHotKey twice on one window would
-                // run each action twice per key press.
+                // Each call adds another hook; UnregisterHotKey removes it again.
                 source.AddHook(HwndHook);
             }
         }
         /// <summary>
-        /// Only the hotkeys are released; the message hook added in RegisterHotKey stays attached
-        /// to the window.
+        /// Releases the hotkeys and detaches the message hook added in RegisterHotKey.
         /// </summary>
         public void UnregisterHotKey(IntPtr hWnd)
         {
             //Release the hotkeys
             UnregisterHotKey(hWnd, HOTKEY_ID_3DAudio_Enable);
             UnregisterHotKey(hWnd, HOTKEY_ID_3DAudio_AutoReset);
+            HwndSource.FromHwnd(hWnd)?.RemoveHook(HwndHook);
         }
 
         //Special Constant for when a hotkey is activated

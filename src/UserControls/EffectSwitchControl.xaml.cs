@@ -95,6 +95,11 @@ namespace TordaVan.UserControls
                 // cannot diverge on failure.
                 DriverInstance.getInstance().SetHIDStatus(AudioEndpointUID, propertyKeyName, (Byte)needEnable);
             }
+            else
+            {
+                // The driver kept the old value, so the checkbox goes back to it.
+                CheckBox_EffectSwitch.IsChecked = needEnable != 1;
+            }
         }
     }
 }

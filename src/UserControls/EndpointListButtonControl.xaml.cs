@@ -25,7 +25,6 @@ namespace TordaVan.UserControls
         public EndpointListButtonControl(JackDeviceInfo devInfo)
         {
             InitializeComponent();
-            this.DataContext = this;
             this.Margin = new Thickness(5.0, 5.0, 5.0, 5.0);
             _devInfo = devInfo;
             displayName = devInfo.displayName;
@@ -34,6 +33,8 @@ namespace TordaVan.UserControls
             // The value is read once, because the property raises no change notification.
             var endpointConsole = this.MW.GetEndpointConsole(_devInfo.audEndptUID);
             if(endpointConsole != null) IsAdded = endpointConsole.isShow;
+            // Set last, so the bindings read the values above.
+            this.DataContext = this;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

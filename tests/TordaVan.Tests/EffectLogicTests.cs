@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using Newtonsoft.Json;
+using TordaVan.Driver;
 using TordaVan.EffectControls.MagicVoice2;
 using TordaVan.EffectControls.RecordingEffect;
 using TordaVan.Helpers;
@@ -138,6 +139,23 @@ namespace TordaVan.Tests
 
             handler.SetAiNrRecordingMode(2);
             Assert.Equal(2, handler.GetAiNrRecordingMode());
+            Assert.Equal(0, TestEnvironment.Get(TestEnvironment.Capture, "AI_NR_Enable"));
+        }
+
+        [Fact]
+        public void DisablingMagicVoiceKeepsNoiseReductionOnlyForAnActiveRecordingMode()
+        {
+            var handler = new MagicVoice2Handler(TestEnvironment.Capture);
+            new RecordingEffectHandler(TestEnvironment.Capture).SetMode(RecordingEffectMode.AINR);
+            DriverInstance.getInstance().iniRecordingEffect.WriteString("LastMode", "AINR");
+
+            handler.SetEnable(true);
+            handler.SetEnable(false);
+            Assert.Equal(1, TestEnvironment.Get(TestEnvironment.Capture, "AI_NR_Enable"));
+
+            DriverInstance.getInstance().iniRecordingEffect.WriteString("LastMode", "Off");
+            handler.SetEnable(true);
+            handler.SetEnable(false);
             Assert.Equal(0, TestEnvironment.Get(TestEnvironment.Capture, "AI_NR_Enable"));
         }
 

@@ -254,7 +254,7 @@ namespace TordaVan.EffectControls.MagicVoice2
                 {
                     bNrNeedDisabled = false;
                 }
-                if (bNrNeedDisabled == false)
+                if (bNrNeedDisabled)
                 {
                     valNr = 0;
                     Cmedia.XearSDK.SetProperty(AudioEndpointUID, "AI_NR_Enable", valNr, out err);
@@ -331,7 +331,7 @@ namespace TordaVan.EffectControls.MagicVoice2
                             //0.000000
                             int pidx = videoMemory.IndexOf(".");
                             int pidx2 = systemMemory.IndexOf(".");
-                            if (pidx != -1 && pidx2 != -1 && videoMemory.Length >= pidx + 2 && systemMemory.Length >= pidx)
+                            if (pidx != -1 && pidx2 != -1 && videoMemory.Length >= pidx + 2 && systemMemory.Length >= pidx2 + 2)
                             {
                                 // Keeps one digit after the decimal point, so "4.000000" becomes
                                 // "4.0".
@@ -464,9 +464,9 @@ namespace TordaVan.EffectControls.MagicVoice2
         {
             //defaultOff = 0, aiNRMode = 1, aiAECMode = 2
             int valEnable = 0;
-            int valAec = 0;
-            Cmedia.XearSDK.CmErr err;
+            Cmedia.XearSDK.CmErr err = 0;
             // Only modes 0, 1 and 2 change anything. NR and AEC are never both turned on here.
+            // Only the error from the last SetProperty call is returned.
             if (mode == 0)
             {
                 valEnable = 0;
@@ -489,7 +489,7 @@ namespace TordaVan.EffectControls.MagicVoice2
                 Cmedia.XearSDK.SetProperty(AudioEndpointUID, "AI_AEC_Enable", valEnable, out err);
             }
 
-            return valAec;
+            return (int)err;
         }
 
         public int GetAiNrRecordingMode()

@@ -191,13 +191,11 @@ namespace TordaVan.UserControls.EndpointControl
             //Speaker Shifter只有在108D CMADC才需要做初始化
             if (devInfo.CMedia108DHIDObj != IntPtr.Zero)
             {
-                // This branch is gated on the 108D handle but the status is written through
-                // CMediaHIDObj.
                 if (_devInfo.licenseCategoryList.Contains(CmLicenseCategory.CLC_SpeakerShifter)) //有授權就開啟HID功能
                 {
                     int val = 0;
                     Cmedia.XearSDK.GetProperty(_devInfo.audEndptUID, "Enable_SS_LFX", out val, out var err);
-                    DriverInstance.getInstance().SetHIDStatus(devInfo.CMediaHIDObj, "Enable_SS_LFX", (byte)val);
+                    DriverInstance.getInstance().SetHIDStatus(devInfo.CMedia108DHIDObj, "Enable_SS_LFX", (byte)val);
                 }
             }
         }

@@ -107,7 +107,8 @@ namespace TordaVan.ControlWindow.Content.AutoSwitch
                 template.bindingProfileName = "Default";
             }
 
-            template.icon = Path.GetFileName(Path.ChangeExtension(appPath, "png"));
+            // The path's hash keeps programs of the same file name in different folders apart.
+            template.icon = Path.GetFileNameWithoutExtension(appPath) + "_" + appPath.Trim().ToUpperInvariant().GetHashCode().ToString("X8") + ".png";
             DriverInstance.getInstance().SaveAutoSwitchIconAsPng(Image_Icon.Source, template.icon);
             if (isNewConfig)
             {
@@ -230,7 +231,7 @@ namespace TordaVan.ControlWindow.Content.AutoSwitch
         private bool IsWidgetNameUnique()
         {
             // 假設同名 profile 已存在就不唯一
-            if (DriverInstance.getInstance().AutoSwitchCollection.Find(x => x.widgetName == widgetName) != null)
+            if (DriverInstance.getInstance().AutoSwitchCollection.Find(x => string.Equals(x.widgetName?.Trim(), widgetName.Trim(), StringComparison.OrdinalIgnoreCase)) != null)
             {
                 return false;
             }
@@ -240,7 +241,7 @@ namespace TordaVan.ControlWindow.Content.AutoSwitch
 
         private bool IsAppUnique()
         {
-            if (DriverInstance.getInstance().AutoSwitchCollection.Find(x => x.appPath == appPath) != null)
+            if (DriverInstance.getInstance().AutoSwitchCollection.Find(x => string.Equals(x.appPath?.Trim(), appPath.Trim(), StringComparison.OrdinalIgnoreCase)) != null)
             {
                 return false;
             }

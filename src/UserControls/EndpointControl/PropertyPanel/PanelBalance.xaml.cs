@@ -122,9 +122,9 @@ namespace TordaVan.UserControls.EndpointControl.PropertyPanel
                 {
                     float[] outDat;
                     CmErr err;
-                    XearSDK.GetProperty(_endpointUID, "VolumeLevelScalar", out outDat, out err, channel);
-                    // Only the first element is read, so each call is expected to return at least
-                    // one value.
+                    // A failed read, such as on an unplugged endpoint, leaves the balance as it is.
+                    if (!XearSDK.GetProperty(_endpointUID, "VolumeLevelScalar", out outDat, out err, channel))
+                        return;
                     leftRightChannelVol[channel] = outDat[0];
                 }
 
@@ -137,9 +137,10 @@ namespace TordaVan.UserControls.EndpointControl.PropertyPanel
                     balanceOffsetPercentage = (double)leftRightChannelVol[1] / (double)leftRightChannelVol[0];
 
                 // The ratio is truncated to one decimal before scaling, so a ratio of 0.67 becomes
-                // 0.6 and gives an offset of 4, not 3.
-                double truncateVal = Math.Truncate(balanceOffsetPercentage * (double)10) / (double)10;
-                int balanceOffset = (int)((double)(1 - truncateVal) * (double)10);
+                // 0.6 and gives an offset of 4, not 3. Float noise is rounded off first, so a
+                // stored 0.8 that reads back as 0.7999999 stays 0.8 and gives an offset of 2.
+                double truncateVal = Math.Truncate(Math.Round(balanceOffsetPercentage * (double)10, 4)) / (double)10;
+                int balanceOffset = (int)Math.Round((double)(1 - truncateVal) * (double)10);
                 LogHelper.Debug(String.Format("balanceOffset: {0}", balanceOffset));
 
                 // A quieter left channel means the balance leans right, so the offset is added to
@@ -232,13 +233,13 @@ namespace TordaVan.UserControls.EndpointControl.PropertyPanel
 
             float[] outDat;
             CmErr err;
-            //Get current volume
-            XearSDK.GetProperty(_endpointUID, "VolumeLevelScalar", out outDat, out err, channel);
+            //Get current volume; a failed read, such as on an unplugged endpoint, writes nothing.
+            if (!XearSDK.GetProperty(_endpointUID, "VolumeLevelScalar", out outDat, out err, channel))
+                return;
 
             //Apply the volume to every channel
             channel = 0;
-            // The loop runs up to and including _channelCount.
-            for (; channel <= _channelCount; channel++)
+            for (; channel < _channelCount; channel++)
             {
                 XearSDK.SetProperty(_endpointUID, "VolumeLevelScalar", new XearSDK.ChannelVolume { Channel = channel, Volume = outDat[0] }, out err);
             }
@@ -260,7 +261,7 @@ namespace TordaVan.UserControls.EndpointControl.PropertyPanel
                 }
 
                 channel = 1;
-                for (; channel <= _channelCount; channel += 2)
+                for (; channel < _channelCount; channel += 2)
                 {
                     XearSDK.SetProperty(_endpointUID, "VolumeLevelScalar", new XearSDK.ChannelVolume { Channel = channel, Volume = outDat[0] }, out err);
                 }
